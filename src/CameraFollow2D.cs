@@ -25,6 +25,7 @@ public class CameraFollow2D : MonoBehaviour
     private Camera cam;
     private float shakeTimer = 0f;
     private Coroutine activeShake;
+    private float originalMagnitude;
     
     // Ukládání finální pozice objektu po handheld efektu
     private Vector3 originalPosition; 
@@ -105,9 +106,10 @@ public class CameraFollow2D : MonoBehaviour
         // Pokud již běží otřes, zastavíme aktivní korutinu
         if (activeShake != null)
         {
-            // A stopped coroutine never restores the magnitude, so the value it had saved is lost
-            // and the new one is taken from the boosted value.
+            // A stopped coroutine never restores the magnitude, so the base it saved is put back
+            // here before the new shake takes it as its base.
             StopCoroutine(activeShake);
+            shakeMagnitude = originalMagnitude;
         }
 
         // Restarting resets the timer and the temporary magnitude, so overlapping shakes do not
@@ -120,7 +122,7 @@ public class CameraFollow2D : MonoBehaviour
     IEnumerator DoShake(float intensityMultiplier)
     {
         // Dočasné zesílení otřesu
-        float originalMagnitude = shakeMagnitude;
+        originalMagnitude = shakeMagnitude;
         shakeMagnitude = originalMagnitude * intensityMultiplier;
         
         yield return new WaitForSeconds(shakeDuration);

@@ -85,7 +85,7 @@ public class MeleeHitbox : MonoBehaviour
             return;
         }
 
-        // Pokud jde o cíl se zdravím, zaznamenáme zásah.
+        // Pokud jde o cíl se zdravím, zaznamenáme zásah a udělíme poškození.
         HealthSystem health = other.GetComponentInParent<HealthSystem>() ?? other.GetComponent<HealthSystem>();
         if (health != null)
         {
@@ -95,6 +95,8 @@ public class MeleeHitbox : MonoBehaviour
             if (!targetsHitInThisSwing.Contains(targetObject))
             {
                 targetsHitInThisSwing.Add(targetObject);
+                // The direction points from the target toward the attacker, so the knockback pushes it away.
+                health.ModifyHealth(-damageAmount, (playerTransform.position - targetObject.transform.position).normalized);
             }
         }
     }
