@@ -204,6 +204,11 @@ namespace UnityEngine
             return default(T);
         }
 
+        public T[] GetComponents<T>()
+        {
+            return components.Where(c => !c.destroyed).OfType<T>().ToArray();
+        }
+
         public bool TryGetComponent<T>(out T component)
         {
             component = GetComponent<T>();
