@@ -104,6 +104,7 @@ public class ArenaTests : SceneTest
         Run(2f);
         Assert.Equal(5f, Tilt(tilt), 2);
 
+        tilt.player1.position = new Vector3(-10f, 0f, 0f);
         tilt.player2.position = new Vector3(-4.5f, 0f, 0f);
         Run(2f);
         Assert.Equal(0f, Tilt(tilt), 2);

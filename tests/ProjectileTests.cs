@@ -97,10 +97,17 @@ public class ProjectileTests : SceneTest
         shoot.Press();
         Assert.Equal(2, Flying().Length);
 
-        attack.maxInventoryProjectiles = 0;
         collect.Press();
         Engine.RunFrame(Frame);
-        Assert.Equal(0, attack.CurrentProjectiles);
+        Assert.Equal(2, attack.CurrentProjectiles);
+        Run(0.52f);
+        shoot.Release();
+        shoot.Press();
+        attack.maxInventoryProjectiles = 0;
+        collect.Release();
+        collect.Press();
+        Engine.RunFrame(Frame);
+        Assert.Equal(1, attack.CurrentProjectiles);
         Assert.Empty(Flying());
     }
 
