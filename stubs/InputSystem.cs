@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace UnityEngine.InputSystem
 {
-    public enum InputActionPhase
+    internal enum InputActionPhase
     {
         Waiting,
         Started,
@@ -29,7 +29,7 @@ namespace UnityEngine.InputSystem
             }
 
             public InputAction action { get; }
-            public InputActionPhase phase { get; }
+            internal InputActionPhase phase { get; }
             public bool started { get { return phase == InputActionPhase.Started; } }
             public bool performed { get { return phase == InputActionPhase.Performed; } }
             public bool canceled { get { return phase == InputActionPhase.Canceled; } }
@@ -48,7 +48,7 @@ namespace UnityEngine.InputSystem
         }
 
         public string name { get; }
-        public bool enabled { get; private set; }
+        internal bool enabled { get; private set; }
 
         public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;

@@ -9,8 +9,7 @@ namespace UnityEngine
 {
     public enum FindObjectsSortMode
     {
-        None,
-        InstanceID
+        None
     }
 
     public class Object
@@ -148,7 +147,7 @@ namespace UnityEngine
             get { return active; }
         }
 
-        public bool activeInHierarchy
+        internal bool activeInHierarchy
         {
             get
             {

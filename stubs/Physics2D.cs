@@ -22,7 +22,7 @@ namespace UnityEngine
     /// <summary>A world box centred at the object's position plus offset, sized by size and the world scale; rotation is ignored.</summary>
     public class BoxCollider2D : Collider2D
     {
-        public Vector2 size = Vector2.one;
+        public Vector2 size = new Vector2(1f, 1f);
         public Vector2 offset;
 
         internal override void GetBox(out Vector2 min, out Vector2 max)
@@ -105,7 +105,7 @@ namespace UnityEngine
         private const int DefaultRaycastLayers = ~(1 << 2);
         private static readonly HashSet<(int, int)> ignoredLayerPairs = new HashSet<(int, int)>();
 
-        public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
+        public static Vector2 gravity { get; } = new Vector2(0f, -9.81f);
 
         private static IEnumerable<Collider2D> Colliders(int layerMask)
         {

@@ -132,19 +132,13 @@ namespace UnityEngine
 
     public enum AudioRolloffMode
     {
-        Logarithmic,
-        Linear,
-        Custom
+        Logarithmic
     }
 
     public enum AudioReverbPreset
     {
         Off,
-        Room,
-        Hallway,
-        Cave,
-        Arena,
-        Concerthall
+        Hallway
     }
 
     public class AudioSource : Behaviour

@@ -11,7 +11,7 @@ namespace UnityEngine
         public static float time { get { return (float)Engine.scaledTime; } }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float fixedDeltaTime { get; internal set; } = 0.02f;
     }
 
     /// <summary>Prints to standard error, so a host's own output stays apart.</summary>

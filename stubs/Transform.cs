@@ -10,7 +10,7 @@ namespace UnityEngine
         internal readonly List<Transform> children = new List<Transform>();
 
         public Vector3 localPosition;
-        public Quaternion localRotation = Quaternion.identity;
+        [SerializeField] internal Quaternion localRotation = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
 
         public Transform parent
@@ -73,7 +73,7 @@ namespace UnityEngine
             return null;
         }
 
-        public void SetParent(Transform newParent, bool worldPositionStays = true)
+        internal void SetParent(Transform newParent, bool worldPositionStays = true)
         {
             Vector3 worldPosition = position;
             Quaternion worldRotation = rotation;

@@ -18,6 +18,8 @@ public class MovementTests : SceneTest
         Engine.RunFrame(Frame);
         Assert.Equal(-5f, body.linearVelocity.x);
         Assert.Equal(-1f, movement.transform.localScale.x);
+        Assert.Equal(5f, movement.GetComponent<Animator>().GetFloat("Speed"));
+        Assert.True(movement.GetComponent<Animator>().GetBool("IsGrounded"));
         move.SetValue(Vector2.zero);
         body.linearVelocity = new Vector2(10f, 0f);
         Engine.RunFrame(Frame);
