@@ -71,15 +71,12 @@ namespace UnityEngine
             return Engine.Copy(original, parent, null, null);
         }
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
+        /// <summary>A component's object is copied, and the copy's matching component returned.</summary>
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Component
         {
-            if (original is Component component)
-            {
-                int index = component.gameObject.components.IndexOf(component);
-                GameObject copy = Engine.Copy(component.gameObject, null, position, rotation);
-                return (T)(Object)copy.components[index];
-            }
-            return (T)(Object)Engine.Copy(original as GameObject, null, position, rotation);
+            int index = original.gameObject.components.IndexOf(original);
+            GameObject copy = Engine.Copy(original.gameObject, null, position, rotation);
+            return (T)copy.components[index];
         }
 
         public static void Destroy(Object obj, float t = 0f)

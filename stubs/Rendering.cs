@@ -137,7 +137,6 @@ namespace UnityEngine
 
     public enum AudioReverbPreset
     {
-        Off,
         Hallway
     }
 
