@@ -101,7 +101,7 @@ public static class Program
         }
 
         GameObject lobby = new GameObject("Lobby UI");
-        GameObject gameOver = new GameObject("Game Over UI");
+        GameObject gameOver = Inactive("Game Over UI");
 
         GameObject monitorObject = Inactive("Controller Status");
         ControllerStatusMonitor monitor = monitorObject.AddComponent<ControllerStatusMonitor>();

@@ -89,7 +89,7 @@ public class DirectionIndicator : MonoBehaviour
             
             // Nastavíme relativní scale podle flipu rodiče:
             
-            float relativeXScale = Mathf.Sign(transform.localScale.x);
+            float relativeXScale = Mathf.Sign(transform.lossyScale.x);
             // When the parent is mirrored on X, negating x cancels the mirror, so the arrow still
             // points along the world stick direction.
             Vector2 localAngleVector = lookDirection;

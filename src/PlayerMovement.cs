@@ -228,10 +228,10 @@ public class PlayerMovement : MonoBehaviour
             animator.SetFloat("Speed", Mathf.Abs(rb.linearVelocity.x));
         }
 
-        else if (!state.isSliding && !isEnvironmentallySliding)
+        else if (!state.isSliding && !isEnvironmentallySliding && wallJumpLockTimer <= 0f)
         {
-            // Other locks freeze horizontal motion, but slides keep theirs so their own code can
-            // drive velocity.
+            // Other locks freeze horizontal motion, but slides and the wall jump keep theirs so
+            // their own code can drive velocity.
             rb.linearVelocity = new Vector2(0, rb.linearVelocity.y);
             animator.SetFloat("Speed", 0);
         }
@@ -481,7 +481,7 @@ public class PlayerMovement : MonoBehaviour
         float amountToAdd = 1f;
 
         // 1. Aplikujeme zvýšení na aktuální, nebuffovanou rychlost. (Tato hodnota je důležitá pro pohyb)
-        float newWalkSpeed = walkSpeed + amountToAdd;
+        float newWalkSpeed = (isDebuffed ? baseWalkSpeed : walkSpeed) + amountToAdd;
 
         // 2. Uložíme zvýšenou hodnotu do základu pro trvalost.
         baseWalkSpeed = newWalkSpeed;

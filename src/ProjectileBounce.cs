@@ -578,7 +578,7 @@ public class ProjectileBounce : MonoBehaviour
         // The horizontal drift is held at minStoppingSpeed along the last heading while the
         // downward part grows each frame.
         Vector2 gravityDir = velocity.normalized * minStoppingSpeed;
-        gravityDir.y -= fallSpeed * Time.deltaTime;
+        gravityDir.y -= fallSpeed;
         
         float moveDistance = gravityDir.magnitude * Time.deltaTime;
         Vector2 moveDirection = gravityDir.normalized;

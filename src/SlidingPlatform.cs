@@ -75,7 +75,7 @@ public class SlidingPlatform : MonoBehaviour
         Vector2 normal = contact.normal;
         
         // Výpočet úhlu
-        currentSurfaceAngle = Vector2.Angle(Vector2.up, normal);
+        currentSurfaceAngle = Vector2.Angle(Vector2.right, normal);
 
         // Klouzání probíhá, pokud je úhel dostatečně vychýlen od horizontály (90 stupňů)
         if (Mathf.Abs(currentSurfaceAngle - 90f) >= minSlidingAngle)

@@ -190,7 +190,7 @@ public class SoundPlayer : MonoBehaviour
             loopingAudioSource.clip = defaultSound;
         }
         
-        UpdateLoopedSoundVolume(speed);
+        loopingAudioSource.volume = volume * Mathf.Clamp01(speed / maxVolumeSpeed);
         
         if (!loopingAudioSource.isPlaying)
         {

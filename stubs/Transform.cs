@@ -40,7 +40,7 @@ namespace UnityEngine
             set { localRotation = ReferenceEquals(parentTransform, null) ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
         }
 
-        internal Vector3 lossyScale
+        public Vector3 lossyScale
         {
             get { return ReferenceEquals(parentTransform, null) ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale); }
         }

@@ -61,7 +61,7 @@ public class MovementTests : SceneTest
         Assert.Equal(new Vector2(-10f, 15f), body.linearVelocity);
         move.SetValue(new Vector2(1f, 0f));
         Engine.RunFrame(Frame);
-        Assert.Equal(0f, body.linearVelocity.x);
+        Assert.Equal(-10f, body.linearVelocity.x);
         Run(0.4f);
         Assert.Equal(5f, body.linearVelocity.x);
 
@@ -127,6 +127,11 @@ public class MovementTests : SceneTest
         Assert.Equal(10f, movement.walkSpeed);
         movement.ResetSpeed();
         Assert.Equal(5f, movement.walkSpeed);
+        movement.SetSpeedDebuff(2.5f);
+        movement.PermanentlyIncreaseWalkSpeed(1f);
+        Assert.Equal(2.5f, movement.walkSpeed);
+        movement.RemoveSpeedDebuff();
+        Assert.Equal(6f, movement.walkSpeed);
 
         movement.SetJumpForceDebuff(10f);
         Assert.Equal(10f, movement.jumpForce);
@@ -198,6 +203,13 @@ public class MovementTests : SceneTest
             Engine.RunFrame(Frame);
         }
         Assert.Equal(7f, movement.walkSpeed);
+
+        foreach (Vector2 flat in new[] { Vector2.up, new Vector2(0f, -1f) })
+        {
+            slope.gameObject.SendMessage("OnCollisionStay2D", new Collision2D(movement.GetComponent<Collider2D>(), flat));
+            Engine.RunFrame(Frame);
+            Assert.Equal(-7f, body.linearVelocity.x);
+        }
     }
 
     [Fact]

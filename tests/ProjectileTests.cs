@@ -163,11 +163,12 @@ public class ProjectileTests : SceneTest
     [Fact]
     public void Job10_ArrowFollowsTheStickOnItsCircleAndHides()
     {
-        GameObject go = Inactive("Indicator");
+        GameObject player = Inactive("Player");
+        GameObject go = player.AddChild("Indicator");
         DirectionIndicator indicator = go.AddComponent<DirectionIndicator>();
         indicator.debugCircleRadius = 2f;
         SpriteRenderer arrow = indicator.arrowRenderer = go.AddChild("Arrow").AddComponent<SpriteRenderer>();
-        go.SetActive(true);
+        player.SetActive(true);
         InputAction look = Bind("LookDirection", indicator.OnLookDirection);
 
         look.SetValue(new Vector2(0.6f, 0.8f));
@@ -176,9 +177,10 @@ public class ProjectileTests : SceneTest
         Assert.Equal(new Vector3(1.2f, 1.6f, 0f), arrow.transform.localPosition);
         Assert.Equal(360f - 36.87f, arrow.transform.localEulerAngles.z, 1);
 
-        go.transform.localScale = new Vector3(-1f, 1f, 1f);
+        player.transform.localScale = new Vector3(-1f, 1f, 1f);
         Engine.RunFrame(Frame);
         Assert.Equal(new Vector3(-1.2f, 1.6f, 0f), arrow.transform.localPosition);
+        Assert.Equal(1.2f, arrow.transform.position.x, 4);
         Assert.Equal(-1f, arrow.transform.localScale.x);
 
         look.SetValue(new Vector2(0.1f, 0.1f));
@@ -250,6 +252,10 @@ public class ProjectileTests : SceneTest
         Engine.RunFrame(Frame);
         Assert.True(a.velocity.x < 0f);
         Assert.True(b.velocity.x > 0f);
+
+        ProjectileBounce falling = Projectile(0f, 20f, new Vector2(0.3f, 0f));
+        Run(1f);
+        Assert.Equal(15f, falling.transform.position.y, 1);
     }
 
     [Fact]
@@ -324,7 +330,6 @@ public class ProjectileTests : SceneTest
         Assert.True(loop.isPlaying);
         Assert.True(loop.loop);
         Assert.Equal("Loop", loop.clip.name);
-        player.UpdateLoopedSoundVolume(10f);
         Assert.Equal(0.2f, loop.volume, 4);
         player.UpdateLoopedSoundVolume(100f);
         Assert.Equal(1f, loop.volume);
