@@ -172,9 +172,9 @@ public static class Program
         wallCheck.transform.localPosition = new Vector3(0.5f, 0f, 0f);
         SlideParticles slideParticles = player.AddComponent<SlideParticles>();
         GameObject grass = GameObject.CreatePrefab("Grass");
-        slideParticles.grassParticles = grass.AddComponent<ParticleSystem>();
-        grass.GetComponent<ParticleSystem>().main.duration = 0.5f;
-        grass.GetComponent<ParticleSystem>().main.startLifetime = new ParticleSystem.MinMaxCurve(0.3f);
+        ParticleSystem grassSystem = slideParticles.grassParticles = grass.AddComponent<ParticleSystem>();
+        grassSystem.main.duration = 0.5f;
+        grassSystem.main.startLifetime = new ParticleSystem.MinMaxCurve(0.3f);
         PlayerMovement movement = player.AddComponent<PlayerMovement>();
         movement.wallCheck = wallCheck.transform;
         movement.wallLayer = 1 << GroundLayer;

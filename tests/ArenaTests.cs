@@ -138,7 +138,7 @@ public class ArenaTests : SceneTest
         Rigidbody2D crateBody = crate.gameObject.AddComponent<Rigidbody2D>();
         Engine.RunFrame(Frame);
 
-        crate.GetComponent<Rigidbody2D>().linearVelocity = new Vector2(0f, -4f);
+        crateBody.linearVelocity = new Vector2(0f, -4f);
         platformCollider.gameObject.SendMessage("OnTriggerEnter2D", crate);
         Assert.Equal(new Vector2(0f, -4f), crateBody.linearVelocity);
 

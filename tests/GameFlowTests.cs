@@ -9,12 +9,8 @@ public class GameFlowTests : SceneTest
     public void Job26_PauseTogglesTimeAndRestartLoadsMenu()
     {
         GameController controller = Add<GameController>("GameController");
-        InputAction pause = new InputAction("Pause");
-        InputAction restart = new InputAction("Restart");
-        pause.performed += controller.OnPause;
-        restart.performed += controller.OnRestart;
-        pause.Enable();
-        restart.Enable();
+        InputAction pause = Bind("Pause", controller.OnPause);
+        InputAction restart = Bind("Restart", controller.OnRestart);
 
         pause.Press();
         Assert.Equal(0f, Time.timeScale);
