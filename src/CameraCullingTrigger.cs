@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections.Generic;
 
 // Vyžaduje komponentu BoxCollider2D pro spolehlivé ovládání zóny kolize
 [RequireComponent(typeof(BoxCollider2D))]
@@ -6,6 +7,7 @@ public class CameraCullingTrigger : MonoBehaviour
 {
     private Camera cam;
     private BoxCollider2D cullingCollider;
+    private readonly List<GameObject> culledObjects = new List<GameObject>();
 
     /// <summary>
     /// Needs a Camera and BoxCollider2D on the same object; without the camera the component
@@ -40,6 +42,24 @@ public class CameraCullingTrigger : MonoBehaviour
     {
         // Synchronizace velikosti BoxCollider2D s view frustem kamery
         ResizeColliderToCameraView();
+
+        // Inactive objects get no trigger events, so their return to the view is checked here.
+        for (int i = culledObjects.Count - 1; i >= 0; i--)
+        {
+            GameObject culled = culledObjects[i];
+            if (culled == null || culled.activeSelf)
+            {
+                culledObjects.RemoveAt(i);
+                continue;
+            }
+
+            Vector2 viewPoint = cam.WorldToViewportPoint(culled.transform.position);
+            if (viewPoint.x > 0f && viewPoint.x < 1f && viewPoint.y > 0f && viewPoint.y < 1f)
+            {
+                culled.SetActive(true);
+                culledObjects.RemoveAt(i);
+            }
+        }
     }
 
     // --- LOGIKA DYNAMICKÉ VELIKOSTI COLLIDERU ---
@@ -86,6 +106,7 @@ public class CameraCullingTrigger : MonoBehaviour
                 if (!isObjectInView)
                 {
                     targetObject.SetActive(false);
+                    culledObjects.Add(targetObject);
                 }
                 else if (targetObject.GetComponent<Collider2D>() != null)
                 {
@@ -126,9 +147,10 @@ public class CameraCullingTrigger : MonoBehaviour
             // KLÍČOVÁ ZMĚNA: Ponecháme pouze deaktivaci celého GameObjectu.
             if (other.gameObject.activeSelf)
             {
-                // Deactivating the object removes its collider, so re-entry relies on it being
-                // enabled again by something other than this trigger's later contact.
+                // Deactivating the object removes its collider, so its return to the view is
+                // checked in Update instead of by this trigger's later contact.
                 other.gameObject.SetActive(false);
+                culledObjects.Add(other.gameObject);
             }
         }
     }

@@ -94,8 +94,9 @@ public class ControllerPlayerControl : MonoBehaviour
             if (targetToIgnore != null)
             {
                 // The target's layer is re-read at each evade so EndEvade returns it to what it
-                // was just before.
-                targetOriginalLayer = targetToIgnore.layer; // Uložení aktuální layer cíle
+                // was just before, unless the target's own evade has it on the Evade layer.
+                if (targetToIgnore.layer != LayerMask.NameToLayer("Evade"))
+                    targetOriginalLayer = targetToIgnore.layer; // Uložení aktuální layer cíle
                 targetToIgnore.layer = LayerMask.NameToLayer("Evade");
             }
         }

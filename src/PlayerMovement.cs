@@ -169,7 +169,7 @@ public class PlayerMovement : MonoBehaviour
         // Any of these blocks input steering; the first three are set by other components.
         bool hasMovementLock = state.isAttacking ||
                                state.isSliding ||
-                               state.isEvading ||
+                               (state.isEvading && !allowMoveDuringEvade) ||
                                state.isFeinting ||
                                wallJumpLockTimer > 0f ||
                                isEnvironmentallySliding; // Uzamčení Input pohybu, pokud skluzujeme
@@ -252,6 +252,8 @@ public class PlayerMovement : MonoBehaviour
 
     private void CheckGroundContact()
     {
+        if (groundCheck == null) return;
+
         isGrounded = Physics2D.OverlapCircle(groundCheck.position, groundCheckRadius, groundLayer);
     }
 

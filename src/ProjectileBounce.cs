@@ -312,9 +312,9 @@ public class ProjectileBounce : MonoBehaviour
         if (relativeVelocityInNormal > 0)
             return;
         
-        // Uses only A's multiplier for both bodies. With relative normal speed -4 and multiplier
-        // 0.9, the impulse has size 7.6 along the normal.
-        Vector2 impulse = normal * relativeVelocityInNormal * (1f + projA.projectileBounceMultiplier);
+        // Uses only A's multiplier for both bodies, each taking half the impulse. With relative
+        // normal speed -4 and multiplier 0.9, each change has size 3.8 along the normal.
+        Vector2 impulse = normal * relativeVelocityInNormal * (1f + projA.projectileBounceMultiplier) * 0.5f;
         
         Vector2 newVelocityA = projA.velocity + impulse;
         Vector2 newVelocityB = projB.velocity - impulse;
@@ -491,7 +491,9 @@ public class ProjectileBounce : MonoBehaviour
     private System.Collections.IEnumerator HandleHitAndContinue(Collider2D hitCollider)
     {
         isHandlingHit = true;
-        hitCooldownTimer = hitCooldown;
+        // The cooldown counts from the end of the hit stop, so movement stays paused until the
+        // rebound below has set the new velocity.
+        hitCooldownTimer = hitStopDuration + hitCooldown;
         
         Vector2 originalVelocity = velocity;
         // A small non-zero speed keeps the direction, since velocity.normalized of zero would be

@@ -58,7 +58,8 @@ public class SlidingPlatform : MonoBehaviour
         }
 
         Rigidbody2D rb = collision.rigidbody;
-        if (rb == null) return;
+        // Only the body already on the platform is tracked until it leaves.
+        if (rb == null || (playerRb != null && rb != playerRb)) return;
 
 
         // 2. Získání PlayerMovement, pokud ho ještě nemáme

@@ -115,6 +115,9 @@ public class CameraTests : SceneTest
         Assert.False(outside.gameObject.activeSelf);
         camera.gameObject.SendMessage("OnTriggerExit2D", other);
         Assert.True(other.gameObject.activeSelf);
+        camera.transform.position = new Vector3(50f, 0f, -10f);
+        Engine.RunFrame(Frame);
+        Assert.True(outside.gameObject.activeSelf);
 
         camera.orthographicSize = 2f;
         Engine.RunFrame(Frame);

@@ -281,6 +281,7 @@ public class CombatTests : SceneTest
         attack.Press();
         Assert.False(animator.GetTrigger("Attack"));
         Run(1.6f);
+        Assert.False(Physics2D.GetIgnoreLayerCollision(PlayerLayer, PlayerLayer + 1));
         attack.Release();
         attack.Press();
         Assert.True(animator.GetTrigger("Attack"));
@@ -320,6 +321,11 @@ public class CombatTests : SceneTest
         Assert.Equal(LayerMask.NameToLayer("Evade"), target.layer);
         go.SendMessage("EndEvade");
         Assert.Equal(0, go.layer);
+        Assert.Equal(0, target.layer);
+        target.layer = LayerMask.NameToLayer("Evade");
+        Input.PressButton("Joystick2Evade");
+        Engine.RunFrame(Frame);
+        go.SendMessage("EndEvade");
         Assert.Equal(0, target.layer);
 
         Input.PressButton("Fire1");

@@ -211,6 +211,7 @@ public class ProjectileTests : SceneTest
         Assert.Equal((10f - 5f * Frame) * 0.8f, projectile.velocity.magnitude, 3);
         Assert.True(projectile.transform.position.x < 2.5f);
 
+        projectile.bounceLayers = -1;
         BoxCollider2D target = Box("Target", -2f, 0f, 1f, 1f);
         HealthSystem health = target.gameObject.AddComponent<HealthSystem>();
         Run(0.5f);
@@ -250,8 +251,8 @@ public class ProjectileTests : SceneTest
         ProjectileBounce a = Projectile(0f, 6f, new Vector2(5f, 0f));
         ProjectileBounce b = Projectile(0.05f, 6f, new Vector2(-5f, 0f));
         Engine.RunFrame(Frame);
-        Assert.True(a.velocity.x < 0f);
-        Assert.True(b.velocity.x > 0f);
+        Assert.Equal(-4.5f, a.velocity.x, 3);
+        Assert.Equal(4.5f, b.velocity.x, 3);
 
         ProjectileBounce falling = Projectile(0f, 20f, new Vector2(0.3f, 0f));
         Run(1f);
