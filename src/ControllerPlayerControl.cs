@@ -96,7 +96,9 @@ public class ControllerPlayerControl : MonoBehaviour
                 // The target's layer is re-read at each evade so EndEvade returns it to what it
                 // was just before, unless the target's own evade has it on the Evade layer.
                 if (targetToIgnore.layer != LayerMask.NameToLayer("Evade"))
+                {
                     targetOriginalLayer = targetToIgnore.layer; // Uložení aktuální layer cíle
+                }
                 targetToIgnore.layer = LayerMask.NameToLayer("Evade");
             }
         }
