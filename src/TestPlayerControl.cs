@@ -127,9 +127,9 @@ public class TestPlayerControl : MonoBehaviour
 
     private void ResetAllStates()
     {
-        // An evade cut off here never reaches EndEvade, so the collision ignore is undone here.
-        if ((isEvading || isEvadingDown) && targetToIgnore != null)
-            Physics2D.IgnoreLayerCollision(gameObject.layer, targetToIgnore.layer, false);
+        // An evade cut off here never gets its animation event, so EndEvade undoes the collision ignore.
+        if (isEvading || isEvadingDown)
+            EndEvade();
         isAttacking = false;
         isSliding = false;
         isEvading = false;
