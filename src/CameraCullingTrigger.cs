@@ -132,7 +132,7 @@ public class CameraCullingTrigger : MonoBehaviour
         // Depends on Unity trigger callbacks, which need a Rigidbody2D on one of the pair.
         if (IsCullable(other))
         {
-            // KLÍČOVÁ ZMĚNA: Ponecháme pouze aktivaci celého GameObjectu.
+            // Aktivuje se celý GameObject.
             if (!other.gameObject.activeSelf)
             {
                 other.gameObject.SetActive(true);
@@ -144,7 +144,7 @@ public class CameraCullingTrigger : MonoBehaviour
     {
         if (IsCullable(other))
         {
-            // KLÍČOVÁ ZMĚNA: Ponecháme pouze deaktivaci celého GameObjectu.
+            // Deaktivuje se celý GameObject.
             if (other.gameObject.activeSelf)
             {
                 // Deactivating the object removes its collider, so its return to the view is

@@ -53,7 +53,7 @@ public class DirectionIndicator : MonoBehaviour
     
     // ----------------------------------------------------------------------
 
-    // OPTIMALIZACE POČÁTEČNÍHO KROKU: Okamžité vypnutí rendereru
+    // Okamžité vypnutí rendereru
     void Awake()
     {
         if (arrowRenderer != null)
@@ -104,7 +104,7 @@ public class DirectionIndicator : MonoBehaviour
             // Korekce směru šipky podle lokální "flip" škály
             float preciseLocalAngle = Mathf.Atan2(localAngleVector.y, localAngleVector.x) * Mathf.Rad2Deg - 90;
             
-            // ✅ Finální rotace a pozice (násobíme lokálním směrem)
+            // Finální rotace a pozice (násobíme lokálním směrem)
             arrowRenderer.transform.localEulerAngles = new Vector3(0, 0, preciseLocalAngle);
             arrowRenderer.transform.localPosition = (Vector3)(localAngleVector.normalized * debugCircleRadius);
         }

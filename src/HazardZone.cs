@@ -76,7 +76,7 @@ public class HazardZone : MonoBehaviour
     }
 
     // ----------------------------------------------------------------------
-    // METODA KOLIZE: VÝSTUP ZE ZÓNY (ON TRIGGER EXIT) ✅ DŮLEŽITÉ
+    // METODA KOLIZE: VÝSTUP ZE ZÓNY (ON TRIGGER EXIT)
     // ----------------------------------------------------------------------
 
     // Tuto metodu Unity volá, když nějaký objekt s Rigidbody nebo Kinematic Rigidbody

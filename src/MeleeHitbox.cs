@@ -39,7 +39,7 @@ public class MeleeHitbox : MonoBehaviour
 
     void OnEnable()
     {
-        // ✅ GLOBÁLNÍ RESET: Zde se vyčistí záznam VŽDY, když je hitbox zapnut,
+        // Zde se vyčistí záznam VŽDY, když je hitbox zapnut,
         // bez ohledu na to, zda byl spárován s aktivním útokem (pro bezpečnost).
         targetsHitInThisSwing.Clear(); 
         if (rb != null)

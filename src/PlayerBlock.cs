@@ -52,7 +52,7 @@ public class PlayerBlock : MonoBehaviour
 
     void OnTriggerEnter2D(Collider2D other)
     {
-        // Tato metoda nyní slouží jako finální pojistka, pokud se animační event opozdí.
+        // Tato metoda slouží jako finální pojistka, pokud se animační event opozdí.
         if (!state.isBlocking) return;
 
         var sword     = other.GetComponentInChildren<SwordSparkleController>();

@@ -82,7 +82,7 @@ public class PlayerMovement : MonoBehaviour
     private float baseJumpForce;
     private bool isJumpDebuffed = false;
 
-    // 🔥 EXISTUJÍCÍ PROMĚNNÁ PRO UCHOVÁNÍ MĚŘÍTKA TŘÍDY
+    // Výchozí měřítko objektu
     private Vector3 originalLocalScale;
 
     private void Awake()
@@ -103,7 +103,7 @@ public class PlayerMovement : MonoBehaviour
 
         initialWalkSpeed = walkSpeed;
 
-        // 🔥 INICIALIZACE MĚŘÍTKA
+        // Inicializace měřítka
         originalLocalScale = transform.localScale;
     }
 
@@ -184,7 +184,7 @@ public class PlayerMovement : MonoBehaviour
             // 1. HRÁČ DÁVÁ VSTUP
             if (Mathf.Abs(targetHorizontalInput) > MIN_MOVE_THRESHOLD)
             {
-                // 🔥 OTOČENÍ SPRITU: Logika otočení (Vpravo = Kladná, Vlevo = Záporná)
+                // Otočení spritu: logika otočení (Vpravo = Kladná, Vlevo = Záporná)
                 Vector3 scale = transform.localScale;
                 // With input of 0.03 neither branch runs, but the outer check already excludes
                 // that range.

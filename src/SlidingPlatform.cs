@@ -30,7 +30,7 @@ public class SlidingPlatform : MonoBehaviour
     private float slideTimer = 0f;
     private bool boostAppliedInThisCollision = false;
 
-    // NOVÁ PROMĚNNÁ PRO ANIMACI: Sleduje, zda je animace "Sliding_environ" aktuálně aktivní
+    // Sleduje, zda je animace "Sliding_environ" aktuálně aktivní
     private bool isPlayerSlidingAnimationActive = false; 
 
     void Start()

@@ -24,13 +24,13 @@ public class SwordHitbox : MonoBehaviour
     {
         if (owner == null || owner.opponent == null) return;
 
-        // ✅ Kontrola, jestli narazil meč
+        // Kontrola, jestli narazil meč
         var otherSword = collision.GetComponent<SwordHitbox>();
         if (otherSword != null && otherSword.owner != null && otherSword.owner != owner)
         {
             Debug.Log($"⚔️ Meče {owner.name} a {otherSword.owner.name} se střetly!");
 
-            // ✅ Oba hráči se odhodí dozadu a přeruší útok
+            // Oba hráči se odhodí dozadu a přeruší útok
             PlayerCombat ownerCombat = owner.GetComponent<PlayerCombat>();
             PlayerCombat otherCombat = otherSword.owner.GetComponent<PlayerCombat>();
 

@@ -139,7 +139,7 @@ public class TestPlayerControl : MonoBehaviour
         animator.SetTrigger("Idle");
     }
 
-    // ✅ Metoda pro SwordHitbox - hráč dostane knockback od clashe
+    // Metoda pro SwordHitbox - hráč dostane knockback od clashe
     public void SetKnockbackState(bool state)
     {
         // Called by SwordHitbox on both clash start and end; while true, Update skips all movement
