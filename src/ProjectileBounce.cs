@@ -579,11 +579,11 @@ public class ProjectileBounce : MonoBehaviour
         
         // The horizontal drift is held at minStoppingSpeed along the last heading while the
         // downward part grows each frame.
-        Vector2 gravityDir = velocity.normalized * minStoppingSpeed;
-        gravityDir.y -= fallSpeed;
+        Vector2 fallVelocity = velocity.normalized * minStoppingSpeed;
+        fallVelocity.y -= fallSpeed;
         
-        float moveDistance = gravityDir.magnitude * Time.deltaTime;
-        Vector2 moveDirection = gravityDir.normalized;
+        float moveDistance = fallVelocity.magnitude * Time.deltaTime;
+        Vector2 moveDirection = fallVelocity.normalized;
         
         RaycastHit2D fallRay = Physics2D.Raycast(
             transform.position,
