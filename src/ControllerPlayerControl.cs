@@ -126,8 +126,7 @@ public class ControllerPlayerControl : MonoBehaviour
         else if (!isSliding && !isEvading)
         {
             float move = GetAxisRaw("Horizontal");
-            Vector2 targetVelocity = new Vector2(move * walkSpeed, rb.linearVelocity.y);
-            rb.linearVelocity = targetVelocity;
+            rb.linearVelocity = new Vector2(move * walkSpeed, rb.linearVelocity.y);
             
             animator.SetFloat("Speed", Mathf.Abs(move));
 

@@ -106,7 +106,7 @@ public class DirectionIndicator : MonoBehaviour
             
             // Finální rotace a pozice (násobíme lokálním směrem)
             arrowRenderer.transform.localEulerAngles = new Vector3(0, 0, preciseLocalAngle);
-            arrowRenderer.transform.localPosition = (Vector3)(localAngleVector.normalized * debugCircleRadius);
+            arrowRenderer.transform.localPosition = localAngleVector.normalized * debugCircleRadius;
         }
         // --- 2. Indikátor je NEAKTIVNÍ (idle) ---
         else

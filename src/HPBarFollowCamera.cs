@@ -82,11 +82,8 @@ public class HPBarFollowCamera : MonoBehaviour
             pos.y += ySign * camHeight;
 
             // Offsety – pouze jediný vektor 'margin' pro jednoduchost
-            float appliedMarginX = it.margin.x * (xSign == 1 ? -1 : 1);
-            float appliedMarginY = it.margin.y * (ySign == 1 ? -1 : 1);
-
-            pos.x += appliedMarginX;
-            pos.y += appliedMarginY;
+            pos.x += it.margin.x * (xSign == 1 ? -1 : 1);
+            pos.y += it.margin.y * (ySign == 1 ? -1 : 1);
 
             // Keeping the target's own z preserves its sorting depth; otherwise the fixed z is
             // used.

@@ -179,7 +179,6 @@ public class PlayerMovement : MonoBehaviour
         {
             float targetHorizontalInput = moveInput.x;
             float currentHorizontalVelocity = rb.linearVelocity.x;
-            float maxSpeed = currentMaxSpeed;
 
             // 1. HRÁČ DÁVÁ VSTUP
             if (Mathf.Abs(targetHorizontalInput) > MIN_MOVE_THRESHOLD)
@@ -199,7 +198,7 @@ public class PlayerMovement : MonoBehaviour
                 transform.localScale = scale;
 
                 // Použijeme rychlost PŘESNĚ podle input vektoru.
-                float newHorizontalVelocity = targetHorizontalInput * maxSpeed;
+                float newHorizontalVelocity = targetHorizontalInput * currentMaxSpeed;
 
                 // Tím se okamžitě ignoruje all externí síla.
                 rb.linearVelocity = new Vector2(newHorizontalVelocity, rb.linearVelocity.y);

@@ -280,7 +280,7 @@ public class ProjectileBounce : MonoBehaviour
             if (other == this || other.isStuck || !other.enabled)
                 continue;
             
-            Vector2 toOther = (other.transform.position - transform.position);
+            Vector2 toOther = other.transform.position - transform.position;
             
             if (toOther.sqrMagnitude >= collisionRadiusSq)
                 continue;
@@ -518,8 +518,7 @@ public class ProjectileBounce : MonoBehaviour
         
         // The rebound normal runs from the target's pivot to the projectile, not from the contact
         // surface, so it only approximates the real surface.
-        Vector2 collisionNormal = (Vector2)transform.position - (Vector2)hitCollider.transform.position;
-        Vector2 normal = collisionNormal.normalized;
+        Vector2 normal = ((Vector2)transform.position - (Vector2)hitCollider.transform.position).normalized;
         
         Vector2 newDirection = Vector2.Reflect(originalVelocity.normalized, normal);
 

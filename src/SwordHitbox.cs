@@ -45,7 +45,6 @@ public class SwordHitbox : MonoBehaviour
                 // Sign of the x gap pushes each fighter away from the other; with equal x
                 // Mathf.Sign returns 1, so both still move opposite ways.
                 float dir = Mathf.Sign(owner.transform.position.x - otherSword.owner.transform.position.x);
-                float oppDir = -dir;
 
                 // Velocities are zeroed first so the impulse sets the knockback speed regardless
                 // of prior motion; with mass 1 the result is 6 sideways and 2 up.
@@ -53,7 +52,7 @@ public class SwordHitbox : MonoBehaviour
                 otherRb.linearVelocity = Vector2.zero;
 
                 ownerRb.AddForce(new Vector2(dir * clashKnockbackForce, clashKnockbackUpward), ForceMode2D.Impulse);
-                otherRb.AddForce(new Vector2(oppDir * clashKnockbackForce, clashKnockbackUpward), ForceMode2D.Impulse);
+                otherRb.AddForce(new Vector2(-dir * clashKnockbackForce, clashKnockbackUpward), ForceMode2D.Impulse);
 
                 TestPlayerControl ownerCtrl = owner.GetComponent<TestPlayerControl>();
                 TestPlayerControl otherCtrl = otherSword.owner.GetComponent<TestPlayerControl>();

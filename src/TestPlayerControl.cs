@@ -108,8 +108,7 @@ public class TestPlayerControl : MonoBehaviour
         {
             // Walking overwrites x velocity each frame, so it is applied only when no action owns
             // the velocity.
-            Vector2 velocity = new Vector2(moveInput.x * walkSpeed, rb.linearVelocity.y);
-            rb.linearVelocity = velocity;
+            rb.linearVelocity = new Vector2(moveInput.x * walkSpeed, rb.linearVelocity.y);
             animator.SetFloat("Speed", Mathf.Abs(moveInput.x));
         }
 

@@ -34,8 +34,7 @@ public class WallFollowCameraEdge : MonoBehaviour
             ? camPos.x - halfWidth
             : camPos.x + halfWidth;
 
-        Vector3 newPos = new Vector3(x, transform.position.y, transform.position.z);
-        transform.position = newPos;
+        transform.position = new Vector3(x, transform.position.y, transform.position.z);
 
         if (autoResizeHeight)
         {
