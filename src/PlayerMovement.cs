@@ -246,7 +246,7 @@ public class PlayerMovement : MonoBehaviour
         }
 
         // The small threshold keeps the slide animation off while vertical speed is near zero.
-        animator.SetBool("WallSliding", isTouchingWall && !isGrounded && rb.linearVelocity.y < -0.05f);
+        animator.SetBool("WallSliding", isTouchingWall && !isGrounded && rb.linearVelocity.y < -MIN_MOVE_THRESHOLD);
     }
 
     private void CheckGroundContact()
