@@ -178,7 +178,8 @@ public class SoundPlayer : MonoBehaviour
     }
 
     /// <summary>
-    /// The volume is set before Play, so the loop starts at the right level.
+    /// The volume is set once the loop is playing, in the same call, so the loop starts at the
+    /// right level.
     /// </summary>
     public void StartLoopedSound(float speed)
     {
@@ -190,12 +191,12 @@ public class SoundPlayer : MonoBehaviour
             loopingAudioSource.clip = defaultSound;
         }
         
-        loopingAudioSource.volume = volume * Mathf.Clamp01(speed / maxVolumeSpeed);
-        
         if (!loopingAudioSource.isPlaying)
         {
             loopingAudioSource.Play();
         }
+        
+        UpdateLoopedSoundVolume(speed);
     }
     
     /// <summary>
