@@ -368,6 +368,10 @@ public static class Program
     /// <summary>The attacker's sword touches the defender, delivered as the physics engine would.</summary>
     private static void Hit(PlayerInput attacker, PlayerInput defender)
     {
+        if (!attacker || !defender)
+        {
+            return;
+        }
         GameObject sword = attacker.transform.Find("Sword").gameObject;
         Collider2D swordCollider = sword.GetComponent<Collider2D>();
         Collider2D defenderCollider = defender.GetComponent<Collider2D>();
